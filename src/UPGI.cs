@@ -82,7 +82,7 @@ namespace DALVEREX.Utilities.UPGI
 				int MaxSize;
 				while ((MaxSize = s.Read(buffer, 0, 1000))>0) 
 				{
-					sb.AppendFormat(System.Text.Encoding.UTF8.GetString(buffer,0,MaxSize),new object[]{});
+					sb.Append(System.Text.Encoding.UTF8.GetString(buffer,0,MaxSize));
 				}
 
 				// parse returned response and get fields as Hashtable

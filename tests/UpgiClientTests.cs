@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using DALVEREX.Utilities.UPGI;
 using Xunit;
 
@@ -27,6 +29,20 @@ public class UpgiClientTests
 		Assert.Equal("delimited", fields["response_fmt"]);
 		Assert.Equal("declined", fields["status"]);
 		Assert.False(fields.ContainsKey(""));
+
+		// a brace in the answer is text, not a format item
+		HttpListener raw = new HttpListener();
+		raw.Prefixes.Add("http://127.0.0.1:8097/");
+		raw.Start();
+		Task.Run(() =>
+		{
+			HttpListenerContext context = raw.GetContext();
+			byte[] answer = Encoding.UTF8.GetBytes("note={x}");
+			context.Response.OutputStream.Write(answer, 0, answer.Length);
+			context.Response.Close();
+		});
+		Assert.Equal("{x}", new UpgiClient().ProcessTransaction(new Hashtable())["note"]);
+		raw.Stop();
 
 		// with the gateway stopped, the post fails
 		Assert.Throws<WebException>(() => new UpgiClient().ProcessTransaction(new Hashtable()));
