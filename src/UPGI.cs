@@ -79,10 +79,10 @@ namespace DALVEREX.Utilities.UPGI
 				StringBuilder sb = new StringBuilder();
 
 				//Read all the data from the web response
-				int MaxSize;
-				while ((MaxSize = s.Read(buffer, 0, 1000))>0) 
+				int bytesRead;
+				while ((bytesRead = s.Read(buffer, 0, 1000))>0) 
 				{
-					sb.Append(System.Text.Encoding.UTF8.GetString(buffer,0,MaxSize));
+					sb.Append(System.Text.Encoding.UTF8.GetString(buffer,0,bytesRead));
 				}
 
 				// parse returned response and get fields as Hashtable
