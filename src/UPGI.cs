@@ -80,7 +80,7 @@ namespace DALVEREX.Utilities.UPGI
 
 				//Read all the data from the web response
 				int bytesRead;
-				while ((bytesRead = s.Read(buffer, 0, 1000))>0) 
+				while ((bytesRead = s.Read(buffer, 0, buffer.Length))>0) 
 				{
 					sb.Append(System.Text.Encoding.UTF8.GetString(buffer,0,bytesRead));
 				}
